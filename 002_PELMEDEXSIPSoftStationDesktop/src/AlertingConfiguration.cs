@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Windows.Forms;
-using PELMEDEX.Client.Resources.SoftPhone;
+using static PELMEDEX.Client.Resources.SoftPhone;
 using PELMEDEX.SIPSoftStation.Internal;
 
 namespace PELMEDEX.SIPSoftStation.Desktop

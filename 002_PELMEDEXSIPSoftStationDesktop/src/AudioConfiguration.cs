@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using PELMEDEX.Client.Resources.SoftPhone;
+using static PELMEDEX.Client.Resources.SoftPhone;
 using PELMEDEX.SIPSoftStation.Internal;
 using WinForms = System.Windows.Forms;
 

@@ -26,11 +26,35 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             set { _EventType = value; }
         }
 
+        /// <summary>
+        /// This may be empty, but it is never null when created by DeviceListener.
+        /// </summary>
+        public ReadOnlyCollection<string> DeviceFriendlyNames { get; private set; }
+
+        public DeviceEventType DeviceEventType
+        {
+            get { return this._DeviceEventType; }
+        }
+
         public DeviceChangedArgs() { }
         public DeviceChangedArgs(ReadOnlyCollection<string> DeviceNames, DeviceEventType eventType)
         {
             _DeviceNames = DeviceNames;
             _EventType = eventType;
+            this._DeviceEventType = eventType;
+            this.DeviceFriendlyNames = DeviceNames;
+
+            // These flag fields are set to None on every path and nothing here reads them.
+            this._Devices = DeviceAdded.None;
+            this._DeviceStateRemoved = DeviceRemoved.None;
         }
+
+        #region Private Members
+
+        private DeviceEventType _DeviceEventType;
+        private DeviceAdded _Devices = DeviceAdded.None;
+        private DeviceRemoved _DeviceStateRemoved = DeviceRemoved.None;
+
+        #endregion
     }
 }

@@ -9,14 +9,9 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 using PELMEDEX.SIPSoftStation.Internal;
 
     /// <summary>
-    /// Handler for device query notifications.
-    /// </summary>
-    internal delegate void DeviceNotifyHandler(object sender, DeviceQueryEventArgs e);
-
-    /// <summary>
     /// Arguments of a device query notification.
     /// </summary>
-    internal class DeviceQueryEventArgs
+    internal partial class DeviceQueryEventArgs
     {
 
         #region Properties

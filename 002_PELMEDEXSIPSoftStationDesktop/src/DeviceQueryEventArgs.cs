@@ -7,7 +7,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
     /// Either device may be null when it was not changed; the parameterless constructor leaves both
     /// null.
     /// </summary>
-    internal class DeviceQueryEventArgs : EventArgs
+    internal partial class DeviceQueryEventArgs : EventArgs
     {
         public DeviceQueryEventArgs(AudioDevice changedInputDevice, AudioDevice changedOutputDevice)
         {

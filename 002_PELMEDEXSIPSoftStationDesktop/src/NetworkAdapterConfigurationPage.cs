@@ -40,7 +40,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// <summary>
         /// The provision data that will affect how this page is displayed.
         /// </summary>
-        public Provision ProvisionData { get; set; }
+        public PELMEDEX.SIPSoftStation.Provision.Provision ProvisionData { get; set; }
 
         /// <summary>
         /// Available network adapters.

@@ -8,7 +8,6 @@ using PELMEDEX.SIPSoftStation.Internal.Interop;
 using PELMEDEX.Windows.Interop;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.NetworkInformation;
-using PELMEDEX.SIPSoftStation.Resources;
 using PELMEDEX.SIPSoftStation.Desktop.ProcessChecker;
 
 namespace PELMEDEX.SIPSoftStation.Desktop {

@@ -18,7 +18,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using PELMEDEX.Client.Resources.SoftPhone;
+using static PELMEDEX.Client.Resources.SoftPhone;
 using PELMEDEX.Components;
 using PELMEDEX.Diagnostics;
 using PELMEDEX.Interop.SoftphoneEngine;
@@ -756,7 +756,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             {
                 try
                 {
-                    if (args.EventType != DeviceChangedEvent.DeviceAdded)
+                    if (args.EventType != DeviceEventType.DeviceAdded)
                     {
                         var oldDeviceRemoved = new QueryOldDeviceRemoved(_audioDeviceSettings.CurrentInputDevice,
                             _audioDeviceSettings.CurrentOutputDevice, _audioDevices, _audioDeviceSettings);

@@ -1,0 +1,8 @@
+namespace PELMEDEX.SIPSoftStation.Internal
+{
+    public enum LocalizedMessageBoxResult
+    {
+        Yes,
+        No,
+    }
+}

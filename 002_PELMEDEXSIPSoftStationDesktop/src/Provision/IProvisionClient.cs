@@ -1,0 +1,8 @@
+namespace PELMEDEX.SIPSoftStation.Provision
+{
+    public interface IProvisionClient
+    {
+        void Start();
+        void Stop();
+    }
+}
