@@ -168,7 +168,7 @@ namespace PELMEDEX.Interop.Windows
             if ((flags & AnimateWindowFlags.Hide) != 0)
                 control.Visible = false;
             else if (!control.Visible)
-                control.BeginInvoke(new MethodInvoker(control.Show));
+                control.BeginInvoke(new MethodInvoker(() => { if (!control.Visible) control.Show(); }));
             return true;
         }
 
