@@ -60,7 +60,8 @@ namespace PELMEDEX.SIPSoftStation.Tests
 
     public class ProvisioningTests
     {
-        private static readonly string SAMPLE = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+        /// <summary>The sample station configuration shipped for the server stand-in.</summary>
+        internal static readonly string SAMPLE = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
             "..", "..", "..", "..", "stubs", "provisioning", "station.example", "sipstation.xml"));
 
         private static SoftPhoneDataProvider NewProvider(ProvisionClient client)

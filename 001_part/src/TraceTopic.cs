@@ -91,8 +91,8 @@ namespace PELMEDEX.Diagnostics
         /// </summary>
         private void Write(TraceLevel level, string message)
         {
-            if (level != TraceLevel.Off && !ShouldTrace(level)) return;
             Impl.init_module_registrations();
+            if (level != TraceLevel.Off && !ShouldTrace(level)) return;
             Trace.WriteLine(string.Format("{0:HH:mm:ss.fff} [{1}] {2}{3}{4}",
                 DateTime.Now, Name, level == TraceLevel.Off ? "Always" : level.ToString(), TraceContext.Describe(), ": " + message));
         }

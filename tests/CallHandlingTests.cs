@@ -1,0 +1,85 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Win32;
+using PELMEDEX.Interop.SoftphoneEngine;
+using PELMEDEX.SIPSoftStation.Desktop;
+using PELMEDEX.SIPSoftStation.Internal;
+using Xunit;
+
+namespace PELMEDEX.SIPSoftStation.Tests
+{
+    /// <summary>
+    /// The client's own line and call handling against the engine stand-in. Its start-up (OnLoad) and
+    /// CreateStation touch the WPF dial pad and can't run under Mono, so the test sets up what they would.
+    /// </summary>
+    public class CallHandlingTests
+    {
+        private static void Set(SIPSoftstationClient client, string field, object value)
+        {
+            typeof(SIPSoftstationClient).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, value);
+        }
+
+        private static void Run(SIPSoftstationClient client, string method)
+        {
+            typeof(SIPSoftstationClient).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, null);
+        }
+
+        private static SpeProperty Prop(string name, string value)
+        {
+            return new SpeProperty { Name = name, Values = Array.AsReadOnly(new[] { value }) };
+        }
+
+        [Fact]
+        public void AnIncomingCallRingsAndEndsThroughTheEngine()
+        {
+            Bootstrapper.Bootstrap();
+            var stationId = "call-test-" + Guid.NewGuid().ToString("N");
+            var client = ServicesManager.Get<SIPSoftstationClient>();
+            try
+            {
+                var impl = new SIPSoftStationImpl(client);
+                var states = new List<string>();
+                impl.OnCallStateChange += states.Add;
+                client.StationId = stationId;
+                client.PlayRinging = false;
+                client.PopDialPad = false;
+                client.Provision = PELMEDEX.SIPSoftStation.Provision.Provision.FromXml(ProvisioningTests.SAMPLE);
+                Set(client, "_sipStationImpl", impl);
+                Set(client, "_lines", new Dictionary<string, IntPtr>());
+                Set(client, "_lineCallbacks", new SpeCallbacks());
+                Set(client, "_callCallbacks", new SpeCallbacks());
+                Set(client, "_stationHandle", SoftphoneEngine.spe_create_station(new ReadOnlyCollection<SpeProperty>(new SpeProperty[0]), new SpeCallbacks(), IntPtr.Zero, out _, out _));
+                Run(client, "CreateLines");
+                Run(client, "SubscribeToSpeMessages");
+
+                var line = ((Dictionary<string, IntPtr>)typeof(SIPSoftstationClient).GetField("_lines", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).Single();
+                Assert.Equal("UDP|5060|AnyV4", line.Key);
+                IEnumerable lineProps = null;
+                SpeErrorInfo error = null;
+                SoftphoneEngine.spe_query_line(line.Value, null, ref lineProps, ref error);
+                Assert.Equal("127.0.0.1:5060", lineProps.Cast<SpeProperty>().Single(p => p.Name == "proxy").Values.Single());
+                Assert.Equal("station.example", new RegistryKeyService().GetStationValue<string>(stationId, "Station"));
+
+                SoftphoneEngine.RaiseFromNetwork(line.Value, "SIPInboundIndication", Prop("lineId", "line1"),
+                    Prop("fromUrl", "sip:5551234@pbx.example"), Prop("toUrl", "sip:station.example@pbx.example"),
+                    Prop("fromDisplayName", "Alice"), Prop("callId", "77"));
+                Assert.Equal("RemoteNumber=5551234|RemoteName=Alice|CallState=1|AlertSoundURI=", states.Last());
+                Assert.True(impl.CallInProgress());
+
+                impl.DisconnectActiveCall();
+                Assert.Equal("CallState=5", states.Last());
+                Assert.False(impl.CallInProgress());
+            }
+            finally
+            {
+                client.Shutdown();
+                client.Dispose();
+                Registry.CurrentUser.DeleteSubKeyTree(RegistryKeyService.ROOT_KEY + @"\" + stationId, false);
+            }
+        }
+    }
+}
