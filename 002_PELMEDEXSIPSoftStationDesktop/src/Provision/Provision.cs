@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
+using PELMEDEX.Interop.SoftphoneEngine;
 
 namespace PELMEDEX.SIPSoftStation.Provision
 {
@@ -9,6 +10,15 @@ namespace PELMEDEX.SIPSoftStation.Provision
     [XmlRoot("Provision")]
     public class Provision
     {
+        /// <summary>
+        /// An unprovisioned station's audio family is Unknown, which the options page reads as "offer
+        /// every adapter".
+        /// </summary>
+        public Provision()
+        {
+            AudioFamily = NetworkAddressFamily.Unknown.ToString();
+        }
+
         public string StationName { get; set; }
         public string DisplayName { get; set; }
         public string SIPAddress { get; set; }
