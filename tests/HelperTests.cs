@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PELMEDEX.SIPSoftStation.Desktop;
@@ -125,6 +129,39 @@ namespace PELMEDEX.SIPSoftStation.Tests
             Assert.Equal("sip.example.com:5060", new IpAddressParser("sip.example.com", "5060").GetFormattedProxyAddress().ToString());
             Assert.Throws<FormatException>(() => new IpAddressParser("not an address!", "5060").GetFormattedProxyAddress());
             Assert.Throws<FormatException>(() => new IpAddressParser("10.0.0.5", "port").GetFormattedProxyAddress());
+        }
+
+        [Fact]
+        public void SrvLookupAsksTheGivenServerAndReadsTheRecords()
+        {
+            using (var dns = new UdpClient(new IPEndPoint(IPAddress.Loopback, 53)))
+            {
+                var answering = Task.Run(() =>
+                {
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    var query = dns.Receive(ref from);
+                    int end = 12;
+                    while (query[end] != 0) end += query[end] + 1;
+                    end += 5;
+                    var reply = new List<byte>(query.Take(end));
+                    reply[2] = 0x81; reply[3] = 0x80;
+                    reply[6] = 0; reply[7] = 1; reply[10] = 0; reply[11] = 0;
+                    var target = new List<byte>();
+                    foreach (var label in "pbx.example.com".Split('.'))
+                    {
+                        target.Add((byte)label.Length);
+                        target.AddRange(Encoding.ASCII.GetBytes(label));
+                    }
+                    target.Add(0);
+                    reply.AddRange(new byte[] { 0xC0, 0x0C, 0, 33, 0, 1, 0, 0, 0, 60, 0, (byte)(6 + target.Count), 0, 10, 0, 5, 0x13, 0xC4 });
+                    reply.AddRange(target);
+                    dns.Send(reply.ToArray(), reply.Count, from);
+                });
+                var record = Resolver.SrvLookup("_sip._udp.example.com", IPAddress.Loopback).Single();
+                answering.Wait();
+                Assert.Equal("pbx.example.com", record.DomainName);
+                Assert.Equal(5060, record.Port);
+            }
         }
 
         [Fact]

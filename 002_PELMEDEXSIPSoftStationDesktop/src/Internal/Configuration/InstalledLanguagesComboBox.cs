@@ -17,7 +17,7 @@ namespace PELMEDEX.SIPSoftStation.Internal.Configuration
             get { return SelectedItem as CultureInfo; }
         }
 
-        /// <summary>Selects language when it is installed; is disabled when nothing is.</summary>
+        /// <summary>Selects language when it is installed; is disabled when no language is.</summary>
         public void Fill(string registryPath, string language)
         {
             Items.Clear();
@@ -38,9 +38,8 @@ namespace PELMEDEX.SIPSoftStation.Internal.Configuration
                 }
             }
             Enabled = Items.Count > 0;
+            // Nothing is selected when the language is not among them, so committing keeps it.
             SelectedItem = Items.Cast<CultureInfo>().FirstOrDefault(c => string.Equals(c.Name, language, StringComparison.OrdinalIgnoreCase));
-            if (SelectedItem == null && Items.Count > 0)
-                SelectedIndex = 0;
         }
     }
 }
