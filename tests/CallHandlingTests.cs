@@ -34,7 +34,7 @@ namespace PELMEDEX.SIPSoftStation.Tests
         }
 
         [Fact]
-        public void AnIncomingCallRingsAndEndsThroughTheEngine()
+        public void AnIncomingCallRingsAndEndsThroughTheEngineWhileAnEmptyDialPlacesNoCall()
         {
             Bootstrapper.Bootstrap();
             var stationId = "call-test-" + Guid.NewGuid().ToString("N");
@@ -63,6 +63,11 @@ namespace PELMEDEX.SIPSoftStation.Tests
                 SoftphoneEngine.spe_query_line(line.Value, null, ref lineProps, ref error);
                 Assert.Equal("127.0.0.1:5060", lineProps.Cast<SpeProperty>().Single(p => p.Name == "proxy").Values.Single());
                 Assert.Equal("station.example", new RegistryKeyService().GetStationValue<string>(stationId, "Station"));
+
+                // An empty target stops before the client, whose DialCall numbers the call through
+                // the WPF dial pad and so can't run under Mono.
+                impl.DialCall(string.Empty);
+                Assert.False(impl.CallInProgress());
 
                 SoftphoneEngine.RaiseFromNetwork(line.Value, "SIPInboundIndication", Prop("lineId", "line1"),
                     Prop("fromUrl", "sip:5551234@pbx.example"), Prop("toUrl", "sip:station.example@pbx.example"),
