@@ -2,8 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Win32;
 using PELMEDEX.Interop.SoftphoneEngine;
 using PELMEDEX.SIPSoftStation.Desktop;
@@ -85,6 +89,45 @@ namespace PELMEDEX.SIPSoftStation.Tests
                 client.Dispose();
                 Registry.CurrentUser.DeleteSubKeyTree(RegistryKeyService.ROOT_KEY + @"\" + stationId, false);
             }
+        }
+
+        [Fact]
+        public void OnResumeTheClientRebuildsItsStationOnceItsAdapterIsUp()
+        {
+            var adapter = NetworkInterface.GetAllNetworkInterfaces().First(a => a.OperationalStatus == OperationalStatus.Up &&
+                                                                                a.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+            Bootstrapper.Bootstrap();
+            var client = ServicesManager.Get<SIPSoftstationClient>();
+            var output = new StringWriter();
+            var listener = new TextWriterTraceListener(output);
+            Trace.Listeners.Add(listener);
+            try
+            {
+                var info = new NetworkAdapterInfo { Description = adapter.Description, IpFamily = NetworkAddressFamily.AnyV4 };
+                Set(client, "_sipAdapterInfo", info);
+                Set(client, "_rtpAdapterInfo", info);
+                Run(client, "StartWatchingNetworkAdapters");
+
+                // The station handle stays 0, as a suspend leaves it.
+                typeof(SIPSoftstationClient).GetMethod("SystemEventsPowerModeChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(client, new object[] { null, new PowerModeChangedEventArgs(PowerModes.Resume) });
+                var expected = "Got back our network connection on " + adapter.Description;
+                for (int i = 0; i < 100 && !Read(listener, output).Contains(expected); i++)
+                    Thread.Sleep(100);
+                Assert.Contains(expected, Read(listener, output));
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+                client.Shutdown();
+                client.Dispose();
+            }
+        }
+
+        private static string Read(TraceListener listener, StringWriter output)
+        {
+            listener.Flush();
+            return output.ToString();
         }
     }
 }

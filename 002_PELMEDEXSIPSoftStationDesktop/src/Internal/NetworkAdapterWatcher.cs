@@ -5,6 +5,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using PELMEDEX.Interop.SoftphoneEngine;
+using PELMEDEX.SIPSoftStation.Internal.Tasks;
 
 namespace PELMEDEX.SIPSoftStation.Internal
 {
@@ -20,7 +21,7 @@ namespace PELMEDEX.SIPSoftStation.Internal
         private bool _watching;
 
         /// <summary>How long WaitForAdapterEnabled waits at most.</summary>
-        public static TimeSpan WaitTimeout = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan WaitTimeout = TimeSpan.FromSeconds(30);
 
         public static NetworkAdapterWatcher Instance()
         {
@@ -44,22 +45,32 @@ namespace PELMEDEX.SIPSoftStation.Internal
             NetworkChange.NetworkAvailabilityChanged += (s, e) => Compare();
         }
 
-        /// <summary>Waits, up to WaitTimeout, until the adapter with that description is up.</summary>
-        public bool WaitForAdapterEnabled(string description)
+        /// <summary>
+        /// Waits off the caller's thread, up to WaitTimeout, until the adapter with that description is up,
+        /// then raises NetworkAdapterConnected for it.
+        /// </summary>
+        public void WaitForAdapterEnabled(string description)
         {
-            var end = DateTime.UtcNow + WaitTimeout;
-            while (true)
+            ClientTask.Factory.StartNew(() =>
             {
-                if (Snapshot().Values.Any(a => a.OperationalStatus == OperationalStatus.Up &&
-                                               string.Equals(a.Description, description, StringComparison.OrdinalIgnoreCase)))
-                    return true;
-                if (DateTime.UtcNow >= end)
+                var end = DateTime.UtcNow + WaitTimeout;
+                while (true)
                 {
-                    TraceTopics.Application.Warning("Network adapter {} is still not enabled.", description);
-                    return false;
+                    var adapter = Snapshot().Values.FirstOrDefault(a => a.OperationalStatus == OperationalStatus.Up &&
+                                                                        string.Equals(a.Description, description, StringComparison.OrdinalIgnoreCase));
+                    if (adapter != null)
+                    {
+                        RaiseConnected(NetworkAdapterConnected, adapter);
+                        return;
+                    }
+                    if (DateTime.UtcNow >= end)
+                    {
+                        TraceTopics.Application.Warning("Network adapter {} is still not enabled.", description);
+                        return;
+                    }
+                    Thread.Sleep(500);
                 }
-                Thread.Sleep(500);
-            }
+            });
         }
 
         private static Dictionary<string, NetworkInterface> Snapshot()
