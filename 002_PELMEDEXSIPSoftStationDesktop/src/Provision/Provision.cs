@@ -70,14 +70,5 @@ namespace PELMEDEX.SIPSoftStation.Provision
             using (var reader = new StringReader(xml))
                 return (Provision)_Serializer.Deserialize(reader);
         }
-
-        public string ToXml()
-        {
-            using (var writer = new StringWriter())
-            {
-                _Serializer.Serialize(writer, this);
-                return writer.ToString();
-            }
-        }
     }
 }
