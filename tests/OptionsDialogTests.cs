@@ -51,7 +51,7 @@ namespace PELMEDEX.SIPSoftStation.Tests
             var settings = new AudioSettingsProvider { CurrentInputDevice = mic, CurrentOutputDevice = speakers };
             var audio = new AudioConfiguration(devices, settings);
             var alerting = new AlertingConfiguration { PlayRinging = true };
-            using (var form = Dialog(audio, alerting))
+            using (var form = Dialog(alerting, audio))
             {
                 devices.Inputs.Clear();
                 alerting.Controls.OfType<CheckBox>().Single(c => c.Name == "_PlayRinging").Checked = false;
@@ -60,6 +60,11 @@ namespace PELMEDEX.SIPSoftStation.Tests
 
                 Assert.NotEqual(DialogResult.OK, form.DialogResult);
                 Assert.True(alerting.PlayRinging);
+
+                // The audio page, validated before it was ever shown, lists each device once when opened.
+                form.Controls.OfType<ListView>().Single().Items[1].Selected = true;
+                Assert.True(audio.Visible);
+                Assert.Equal(new object[] { speakers }, audio.Controls.OfType<ComboBox>().Single(c => c.Name == "comboBoxOutputDevices").Items.Cast<object>());
             }
         }
     }

@@ -50,13 +50,15 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 
         protected override void OnLoad(EventArgs e)
         {
-            // Set before loading so PropertySettingsValid does not fill the combo boxes a second
-            // time.
-            _loaded = true;
-
             SuspendLayout();
 
-            SetDefaults();
+            // A validation pass before the page is shown has filled the combo boxes already; set
+            // before loading so PropertySettingsValid does not fill them a second time.
+            if (!_loaded)
+            {
+                _loaded = true;
+                SetDefaults();
+            }
             SetValidationErrorIcons();
 
             ResumeLayout(true);
@@ -233,10 +235,13 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// </summary>
         public bool PropertySettingsValid()
         {
-            // Validation can run before the page is ever shown; filling the lists then sets the
-            // static selections being checked.
+            // Validation can run before the page is ever shown; filling the lists then, once, sets
+            // the static selections being checked.
             if (!_loaded)
+            {
+                _loaded = true;
                 SetDefaults();
+            }
 
             bool valid = true;
 
