@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using PELMEDEX.Diagnostics;
@@ -48,6 +49,23 @@ namespace PELMEDEX.SIPSoftStation.Tests
             finally
             {
                 RemoteObject.Notify -= count;
+            }
+        }
+
+        [Fact]
+        public void AnUnknownLanguageSettingStartsInTheHostLanguage()
+        {
+            var registry = new RegistryKeyService();
+            var saved = registry.GetRootValue("Language");
+            try
+            {
+                registry.SetRootValue("Language", "not-a-culture");
+                var language = typeof(Program).GetMethod("GetLanguage", BindingFlags.NonPublic | BindingFlags.Static);
+                Assert.Equal(CultureInfo.CurrentUICulture, language.Invoke(null, null));
+            }
+            finally
+            {
+                registry.SetRootValue("Language", saved);
             }
         }
 

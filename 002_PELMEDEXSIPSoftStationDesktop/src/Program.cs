@@ -204,9 +204,14 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 
             if (!string.IsNullOrEmpty(uiCulture))
             {
-                // Throws CultureNotFoundException if the registry value is not a valid culture
-                // name.
-                culture = new CultureInfo(uiCulture);
+                try
+                {
+                    culture = new CultureInfo(uiCulture);
+                }
+                catch (CultureNotFoundException)
+                {
+                    // Not a valid culture name: the host language stays.
+                }
             }
 
             return culture;
