@@ -73,15 +73,26 @@ namespace PELMEDEX.SIPSoftStation.Tests
                 impl.DialCall(string.Empty);
                 Assert.False(impl.CallInProgress());
 
-                SoftphoneEngine.RaiseFromNetwork(line.Value, "SIPInboundIndication", Prop("lineId", "line1"),
+                var call = SoftphoneEngine.RaiseFromNetwork(line.Value, "SIPInboundIndication", Prop("lineId", "line1"),
                     Prop("fromUrl", "sip:5551234@pbx.example"), Prop("toUrl", "sip:station.example@pbx.example"),
                     Prop("fromDisplayName", "Alice"), Prop("callId", "77"));
                 Assert.Equal("RemoteNumber=5551234|RemoteName=Alice|CallState=1|AlertSoundURI=", states.Last());
                 Assert.True(impl.CallInProgress());
 
+                // Tones go to a call only while it is not on hold.
+                impl.SendDTMF("5");
+                SoftphoneEngine.spe_control_call(call, "hold", new ReadOnlyCollection<SpeProperty>(new[] { Prop("flag", "true") }), out _, out _);
+                impl.SendDTMF("6");
+                Assert.Equal("5", SoftphoneEngine.DigitsHeard(call));
+
                 impl.DisconnectActiveCall();
                 Assert.Equal("CallState=5", states.Last());
                 Assert.False(impl.CallInProgress());
+
+                // An alert-info asking for auto-answer picks the call up, wherever it stands among the properties.
+                SoftphoneEngine.RaiseFromNetwork(line.Value, "SIPInboundIndication", Prop("lineId", "line1"),
+                    Prop("fromUrl", "sip:5551234@pbx.example"), Prop("alertInfo", "<http://pbx.example>;info=alert-autoanswer"), Prop("callId", "78"));
+                Assert.Contains("RemoteNumber=5551234|RemoteName=|CallState=2|AlertSoundURI=", states);
             }
             finally
             {

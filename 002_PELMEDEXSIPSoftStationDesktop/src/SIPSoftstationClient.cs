@@ -1581,7 +1581,6 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                             if (string.Equals(prop.Name, "lineId", StringComparison.OrdinalIgnoreCase))
                             {
                                 lineId = prop.Values[0];
-                                break;
                             }
                             if (string.Equals(prop.Name, "alertInfo", StringComparison.OrdinalIgnoreCase) && prop.Values.Count > 0)
                             {
@@ -1794,23 +1793,22 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                 {
                                     onHold = prop.Values[0] == "true";
                                 }
+                            }
 
-                                if (!onHold)
+                            if (!onHold)
+                            {
+                                var digitsSet = new Collection<SpeProperty>();
+                                var digitsProp = new SpeProperty();
+                                digitsProp.Name = "digits";
+                                digitsProp.Values = Array.AsReadOnly(new[] {strDTMF});
+                                digitsSet.Add(digitsProp);
+                                SoftphoneEngine.spe_control_call(callHandle, "dtmf",
+                                    new ReadOnlyCollection<SpeProperty>(digitsSet), out var dtmfOutProps, out errorInfo);
+                                if (errorInfo != null)
                                 {
-                                    var digitsSet = new Collection<SpeProperty>();
-                                    var digitsProp = new SpeProperty();
-                                    digitsProp.Name = "digits";
-                                    digitsProp.Values = Array.AsReadOnly(new[] {strDTMF});
-                                    digitsSet.Add(digitsProp);
-                                    SoftphoneEngine.spe_control_call(callHandle, "dtmf",
-                                        new ReadOnlyCollection<SpeProperty>(digitsSet), out var dtmfOutProps, out errorInfo);
-                                    if (errorInfo != null)
-                                    {
-                                        TraceTopics.Application.Error("Control Call error: {} - {}", errorInfo.ErrorCode, errorInfo.ErrorMessage);
-                                    }
-                                    dtmfSent = true;
-                                    break;
+                                    TraceTopics.Application.Error("Control Call error: {} - {}", errorInfo.ErrorCode, errorInfo.ErrorMessage);
                                 }
+                                dtmfSent = true;
                             }
                         }
                         if (dtmfSent)

@@ -66,7 +66,7 @@ namespace PELMEDEX.Interop.SoftphoneEngine
         private class Call
         {
             public IntPtr Line;
-            public string Id, Address = string.Empty;
+            public string Id, Address = string.Empty, Digits = string.Empty;
             public bool Connected, Hold, Mute, Active = true;
         }
 
@@ -294,6 +294,8 @@ namespace PELMEDEX.Interop.SoftphoneEngine
                     case "dtmf":
                         if (string.IsNullOrEmpty(Find(properties, "digits")))
                             errorInfo = Fail("error.softphoneengine.call.dtmf", "No digits to send.");
+                        else
+                            call.Digits += Find(properties, "digits");
                         break;
                     case "disconnect": call.Active = false; call.Connected = false; confirmation = "SIPDisconnectConfirmation"; break;
                     default: errorInfo = Fail("error.softphoneengine.call.command", "Unknown command '" + command + "'."); break;
@@ -321,6 +323,13 @@ namespace PELMEDEX.Interop.SoftphoneEngine
             var all = new List<SpeProperty> { Prop("callId", call.Id) };
             all.AddRange(props);
             line.CallCallbacks.Notify(line.CallData, callHandle, evt, new ReadOnlyCollection<SpeProperty>(all));
+        }
+
+        /// <summary>Plays the far end: the DTMF digits it has heard on the call.</summary>
+        public static string DigitsHeard(IntPtr callHandle)
+        {
+            lock (_Lock)
+                return _Calls[callHandle].Digits;
         }
 
         /// <summary>
