@@ -139,8 +139,8 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// <returns>Where to put this form on the screen.</returns>
         private Point DetermineLocation(APPBARDATA appBarData)
         {
-            // rc.cx is used as the right edge of the taskbar, so the dialog sits 8 pixels in from
-            // it. For example, with rc.cx 1920 and Width 300, x is 1612.
+            // With the taskbar at the bottom, rc.cx is used as its right edge, so the dialog sits 8
+            // pixels in from it. For example, with rc.cx 1920 and Width 300, x is 1612.
             int x = appBarData.rc.cx - (Width + 8);
 
             if (RightToLeft == RightToLeft.Yes)
@@ -151,7 +151,26 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             }
 
             // Places the dialog just above the taskbar.
-            return new Point(x, appBarData.rc.y - Height);
+            int y = appBarData.rc.y - Height;
+
+            // A taskbar docked at the top has the dialog just below it; one docked at the left or
+            // right has it beside the taskbar's bottom end.
+            switch (appBarData.uEdge)
+            {
+                case Constants.ABE_TOP:
+                    y = appBarData.rc.cy;
+                    break;
+                case Constants.ABE_LEFT:
+                    x = appBarData.rc.cx + 8;
+                    y = appBarData.rc.cy - Height;
+                    break;
+                case Constants.ABE_RIGHT:
+                    x = appBarData.rc.x - (Width + 8);
+                    y = appBarData.rc.cy - Height;
+                    break;
+            }
+
+            return new Point(x, y);
         }
 
         /// <summary>

@@ -99,15 +99,33 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         }
         private Point DetermineLocation(APPBARDATA appBarData)
         {
-            // rc.cx is used as the right edge: the window sits 8 pixels in from it, e.g. 1920 -
-            // (300 + 8) = 1612, and directly above rc.y.
+            // With the taskbar at the bottom, rc.cx is used as the right edge: the window sits 8
+            // pixels in from it, e.g. 1920 - (300 + 8) = 1612, and directly above rc.y.
             int x = appBarData.rc.cx - (Width + 8);
             if (RightToLeft == RightToLeft.Yes)
             {
                 x = appBarData.rc.x + 8;
             }
+            int y = appBarData.rc.y - Height;
 
-            return new Point(x, appBarData.rc.y - Height);
+            // A taskbar docked at the top has the window just below it; one docked at the left or
+            // right has it beside the taskbar's bottom end.
+            switch (appBarData.uEdge)
+            {
+                case Constants.ABE_TOP:
+                    y = appBarData.rc.cy;
+                    break;
+                case Constants.ABE_LEFT:
+                    x = appBarData.rc.cx + 8;
+                    y = appBarData.rc.cy - Height;
+                    break;
+                case Constants.ABE_RIGHT:
+                    x = appBarData.rc.x - (Width + 8);
+                    y = appBarData.rc.cy - Height;
+                    break;
+            }
+
+            return new Point(x, y);
         }
         protected override void OnClosing(CancelEventArgs e)
         {

@@ -108,6 +108,7 @@ namespace PELMEDEX.Interop.Windows
     public enum SPDRP : uint
     {
         DEVICEDESC = 0x0,
+        SERVICE = 0x4,
         FRIENDLYNAME = 0xC,
     }
 
@@ -133,6 +134,10 @@ namespace PELMEDEX.Interop.Windows
         public const int DBT_DEVICETYPESPECIFIC = 0x8005;
         public const int DBT_CUSTOMEVENT = 0x8006;
         public const uint DEVICE_NOTIFY_WINDOW_HANDLE = 0x0;
+        public const uint ABE_LEFT = 0;
+        public const uint ABE_TOP = 1;
+        public const uint ABE_RIGHT = 2;
+        public const uint ABE_BOTTOM = 3;
     }
 
     public static class Win32
@@ -151,6 +156,7 @@ namespace PELMEDEX.Interop.Windows
         {
             if (dwMessage != WinMessageConstants.ABM_GETTASKBARPOS) return IntPtr.Zero;
             var screen = Screen.PrimaryScreen.Bounds;
+            pData.uEdge = Constants.ABE_BOTTOM;
             pData.rc = new RECT { x = screen.Left, y = screen.Bottom - 40, cx = screen.Right, cy = screen.Bottom };
             return new IntPtr(1);
         }
