@@ -31,6 +31,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         where T : PlugAndPlayDeviceTraits
     {
         private IntPtr _HwndParent;
+        private IntPtr _DeviceNotification;
         private T _DeviceTraits;
 
         /// <summary>
@@ -77,15 +78,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 // was at pDevice before writing. The block was freshly allocated here.
                 Marshal.StructureToPtr(deviceInterface, pDevice, true);
 
-                // The handle that RegisterDeviceNotificationW returns is not kept. DestroyHandle
-                // passes the window handle to UnregisterDeviceNotification in its place.
-                Win32.RegisterDeviceNotificationW(hwnd, pDevice, Constants.DEVICE_NOTIFY_WINDOW_HANDLE);
+                // DestroyHandle hands the returned handle to UnregisterDeviceNotification.
+                _DeviceNotification = Win32.RegisterDeviceNotificationW(hwnd, pDevice, Constants.DEVICE_NOTIFY_WINDOW_HANDLE);
                 // The filter block may be freed straight after registering, because the API copies
                 // what it needs during the call.
                 Marshal.FreeCoTaskMem(pDevice);
 
-                // This is the value that DestroyHandle later hands to
-                // UnregisterDeviceNotification.
                 _HwndParent = hwnd;
             }
         }
@@ -424,9 +422,8 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     IntPtr hDevInfo = Win32.SetupDiGetClassDevs(ref guid, strEnum, IntPtr.Zero,
                         DIGCF.PRESENT | DIGCF.DEVICEINTERFACE);
 
-                    // INVALID_HANDLE_VALUE is -1. ToInt32 here would throw in a 64-bit process if
-                    // the handle did not fit in 32 bits.
-                    if (hDevInfo.ToInt32() != -1)
+                    // INVALID_HANDLE_VALUE is -1.
+                    if (hDevInfo.ToInt64() != -1)
                     {
                         SP_DEVINFO_DATA info = new SP_DEVINFO_DATA();
                         info.cbSize = (uint)Marshal.SizeOf(typeof(SP_DEVINFO_DATA));
@@ -451,14 +448,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                 // the device ID that the system sends back
                                 if (0 == string.Compare(strDevName, strDevID.ToString(), true))
                                 {
+                                    // The driver service name; it may be null when it can't be read.
                                     string deviceParentName = GetDeviceRegistryProperty(
                                         hDevInfo,
                                         ref info,
-                                        SPDRP.DEVICEDESC);
-                                    // DEVICEDESC may be null, and calling CompareTo on null
-                                    // throws. The outer catch then discards every name found so
-                                    // far.
-                                    if (deviceParentName.CompareTo("usbccgp") == 0)
+                                        SPDRP.SERVICE);
+                                    if (string.Compare(deviceParentName, "usbccgp", true) == 0)
                                     {
                                         // this means it's a USB composite device that can contain other devices.
                                         TraceTopics.Application.Status("Device {} is a USB Composite Device so we need to enumerate its interfaces.", strDevName);
@@ -525,10 +520,9 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                                 CM_GETIDLIST.FILTER_BUSRELATIONS);
                                             if (result == CR.SUCCESS)
                                             {
-                                                // listSize is counted in characters, but this buffer
-                                                // is allocated and copied in bytes, as deviceIds is
-                                                // a byte array.
-                                                IntPtr buffer = Marshal.AllocCoTaskMem((int)listSize);
+                                                // listSize is counted in UTF-16 characters of two
+                                                // bytes each.
+                                                IntPtr buffer = Marshal.AllocCoTaskMem((int)listSize * 2);
                                                 TraceTopics.Application.Verbose(
                                                     "CM_Get_Device_ID_List_Size returns a required list size of {} characters.",
                                                     listSize);
@@ -544,19 +538,18 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                                         // it's a list of null terminated strings with 2 null
                                                         // chars at the end.
                                                         // E.g.(string1+'\0')+(string2+'\0')+...+(stringn+'\0')+'\0'
-                                                        byte[] deviceIds = new byte[listSize];
+                                                        char[] deviceIds = new char[listSize];
                                                         Collection<string> childDeviceIds = new Collection<string>();
                                                         Marshal.Copy(buffer, deviceIds, 0, (int) listSize);
                                                         uint  start =0;
                                                         for (uint i=0; i<listSize; i++)
                                                         {
-                                                            // Each entry ends at a zero byte. A trailing empty
-                                                            // entry is also added for the final terminator, and
-                                                            // DeviceIDToFriendlyName then resolves it like any
-                                                            // other.
-                                                            if (deviceIds[i] == 0)
+                                                            // Each entry ends at a zero character. A trailing empty
+                                                            // entry is also added for the final terminator; it
+                                                            // resolves to no name.
+                                                            if (deviceIds[i] == '\0')
                                                             {
-                                                                childDeviceIds.Add(Encoding.Unicode.GetString(deviceIds, (int)start, (int)(i-start)));
+                                                                childDeviceIds.Add(new string(deviceIds, (int)start, (int)(i-start)));
                                                                 start = i + 1;
                                                             }
                                                         }
@@ -569,10 +562,9 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                                             TraceTopics.Application.Status(
                                                                 "Resolved {} into friendly name {}.",
                                                                 childDeviceId, strDeviceName);
-                                                            // Unlike the other branch, this one skips the null
-                                                            // and empty checks, so a null or empty name can be
-                                                            // added.
-                                                            if (!collectedStrings.Contains(strDeviceName))
+                                                            if (strDeviceName != null
+                                                                && strDeviceName != string.Empty
+                                                                && !collectedStrings.Contains(strDeviceName))
                                                             {
                                                                 collectedStrings.Add(strDeviceName);
                                                             }
@@ -682,8 +674,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// </summary>
         public override void DestroyHandle()
         {
-            // This passes the window handle, not the handle returned by registration.
-            Win32.UnregisterDeviceNotification(this._HwndParent);
+            Win32.UnregisterDeviceNotification(this._DeviceNotification);
             // The notification is unregistered before the handle is released.
             base.DestroyHandle();
         }
