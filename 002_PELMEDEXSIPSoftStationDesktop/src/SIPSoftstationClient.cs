@@ -75,6 +75,8 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         private SoundPlayer _soundPlayer;
         private IntPtr _activeLineHandle = IntPtr.Zero;
         private IntPtr _messageBoxHook = IntPtr.Zero;
+        // Keeps the hook's delegate alive while the native hook may call it.
+        private HookProc _messageBoxHookProc;
         private NetworkAdapterInfo _sipAdapterInfo = new NetworkAdapterInfo();
         private NetworkAdapterInfo _rtpAdapterInfo = new NetworkAdapterInfo();
 
@@ -2902,7 +2904,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             var title = Resources.ChangedLanguage;
             var caption = Resources.AppName;
 
-            _messageBoxHook = Win32.SetWindowsHookEx(Win32.WH_CBT, OnPromptExitMessageBox, IntPtr.Zero, Win32.GetCurrentThreadId());
+            _messageBoxHook = Win32.SetWindowsHookEx(Win32.WH_CBT, _messageBoxHookProc = OnPromptExitMessageBox, IntPtr.Zero, Win32.GetCurrentThreadId());
             var result = LocalizedMessageBox.Show(this, title, caption, MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
 
             if (result == DialogResult.Cancel)
@@ -3289,7 +3291,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             var hasRemoteClients = HasRemoteClientConnections();
             if (hasRemoteClients)
             {
-                _messageBoxHook = Win32.SetWindowsHookEx(Win32.WH_CBT, OnMessageBox, IntPtr.Zero, Win32.GetCurrentThreadId());
+                _messageBoxHook = Win32.SetWindowsHookEx(Win32.WH_CBT, _messageBoxHookProc = OnMessageBox, IntPtr.Zero, Win32.GetCurrentThreadId());
                 if (LocalizedMessageBox.Show(this, Resources.ConnectedApplications, Resources.AppName, MessageBoxButtons.OKCancel, MessageBoxIcon.Hand) == DialogResult.Cancel)
                 {
                     e.Cancel = true;
@@ -3692,7 +3694,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             {
                 TraceTopics.Application.Error("Error from SPE library: {}", errorInfo.ErrorMessage);
 
-                _messageBoxHook = Win32.SetWindowsHookEx(Win32.WH_CBT, OnPromptExitMessageBox, IntPtr.Zero, Win32.GetCurrentThreadId());
+                _messageBoxHook = Win32.SetWindowsHookEx(Win32.WH_CBT, _messageBoxHookProc = OnPromptExitMessageBox, IntPtr.Zero, Win32.GetCurrentThreadId());
 
                 // The library is aborting
                 var caption = Resources.AppName;
