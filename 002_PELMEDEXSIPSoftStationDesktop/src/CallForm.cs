@@ -278,9 +278,10 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                    _telephonyDisplay.Destination = dialedText.Remove(dialedText.Length - 1);
 
                 DialText = dialString.Remove(dialString.Length - 1);
-                // Clear and Dial are enabled only while some destination text remains.
+                // Clear and Dial are enabled only while some destination text remains; Dial stays
+                // off while a call is active.
                 _ButtonClear.Enabled = !(string.IsNullOrEmpty(_telephonyDisplay.Destination));
-                _ButtonDial.Enabled = !(string.IsNullOrEmpty(_telephonyDisplay.Destination));
+                _ButtonDial.Enabled = _callHandle == IntPtr.Zero && !(string.IsNullOrEmpty(_telephonyDisplay.Destination));
             }
         }
 
@@ -949,7 +950,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     // so the restore is not echoed back as a mute command.
                     if (!_suspendMuteHoldEvents)
                     {
-                        if (StationHandle != IntPtr.Zero)
+                        if (_callHandle != IntPtr.Zero)
                         {
                             var properties = new Collection<SpeProperty>();
                             var muteProperty = new SpeProperty();
