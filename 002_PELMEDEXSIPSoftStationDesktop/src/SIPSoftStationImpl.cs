@@ -281,9 +281,11 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                             object iface = del.Target;
                             if (iface != null && iface.GetType().IsCOMObject)
                             {
-                                // GetIUnknownForObject adds a reference to the returned pointer.
+                                // GetIUnknownForObject adds a reference to the returned pointer,
+                                // released once the object is disconnected.
                                 IntPtr pIUnknown = Marshal.GetIUnknownForObject(iface);
                                 Ole32.CoDisconnectObject(pIUnknown, 0);
+                                Marshal.Release(pIUnknown);
                             }
                         }
                     }
