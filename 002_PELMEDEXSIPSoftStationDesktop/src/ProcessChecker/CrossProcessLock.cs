@@ -34,10 +34,14 @@ namespace PELMEDEX.SIPSoftStation.Desktop.ProcessChecker
 		public void Dispose()
 		{
 		    // Only the owning process may release a mutex; releasing one not owned throws, so
-		    // non-first instances skip the release.
-		    if (_mutex == null || !_ownsMutex) return;
-		    TraceTopics.Application.Status("Mutex was owned, releasing now.");
-			_mutex.ReleaseMutex();
+		    // non-first instances skip the release. Every instance closes its handle.
+		    if (_mutex == null) return;
+		    if (_ownsMutex)
+		    {
+		        TraceTopics.Application.Status("Mutex was owned, releasing now.");
+		        _mutex.ReleaseMutex();
+		    }
+			_mutex.Close();
 		}
 
 		#endregion IDisposable Members

@@ -83,17 +83,14 @@ namespace PELMEDEX.SIPSoftStation.Desktop.ProcessChecker
         {
             TraceTopics.Application.Status("Attempting to create a reference to the remote object");
 
+            var channel = new IpcChannel();
             try
             {
-                var channel = new IpcChannel();
                 ChannelServices.RegisterChannel(channel, false);
                 var obj = (RemoteObject)Activator.GetObject(typeof(RemoteObject), SOFT_PHONE_URL);
                 // GetObject only builds a proxy without contacting the server; this call forces a
                 // round trip so a missing server surfaces here as an exception.
                 obj.Exists();
-                // Unregistering lets a later call register a fresh channel instead of failing on a
-                // duplicate registration.
-                ChannelServices.UnregisterChannel(channel);
                 return obj;
             }
             catch (RemotingException x)
@@ -103,6 +100,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop.ProcessChecker
             catch (SocketException x)
             {
                 TraceTopics.Application.Exception(x);
+            }
+            finally
+            {
+                // Unregistering, whether or not the server answered, lets a later call register a
+                // fresh channel instead of failing on a duplicate registration.
+                ChannelServices.UnregisterChannel(channel);
             }
             // Null signals that no serving instance could be reached, which InstanceRunning treats
             // as not running.
