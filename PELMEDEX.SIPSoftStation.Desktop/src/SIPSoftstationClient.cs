@@ -64,7 +64,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         private bool _existingCall;
         private DateTime _callStartTime;
         private TaskScheduler _uiScheduler;
-        private IProvisionClient _provisonClient;
+        private IProvisionClient _provisionClient;
         private readonly IUpdateFileProvider _updateFileProvider;
         private IProvisionConfig _provisionConfig;
         private ISoftPhoneDataProvider _dataProvider;
@@ -135,7 +135,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             _discoveryService = service;
             _pinRemover = pinRemover;
             _registryKeyService = registryKeyService;
-            _provisonClient = provisionClient;
+            _provisionClient = provisionClient;
             _updateFileProvider = updateFileProvider;
             _dataProvider = softPhoneDataProvider;
             _soundPlayer = new SoundPlayer(Resources.RingIn);
@@ -269,7 +269,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// </summary>
         private void GetLaunchOnStartupFromRegistry()
         {
-            var localMachine = Registry.CurrentUser;
+            var currentUser = Registry.CurrentUser;
             RegistryKey startupKey = null;
             var runOnce = _registryKeyService.GetRootValue("RunOnce");
             try
@@ -282,7 +282,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     return; // we're here for the first time.
                 }
 
-                startupKey = localMachine.OpenSubKey(WINDOWS_STARTUP_KEY);
+                startupKey = currentUser.OpenSubKey(WINDOWS_STARTUP_KEY);
                 if (startupKey == null)
                 {
                     TraceTopics.Application.Note(@"startupKey is null");
@@ -381,7 +381,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 var task = ClientTask.Factory.StartNew(() =>
                 {
 
-                    _provisonClient.Start();
+                    _provisionClient.Start();
 
                     //connecting to the SIP Engine is expensive operation, so,
                     //placing it in new thread.
@@ -648,12 +648,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     ClientTask.Factory.StartNew(() => DisconnectAndDisplayBalloon(adapter),
                                               CancellationToken.None,
                                               TaskCreationOptions.None,
-                                              _uiScheduler).ContinueWith(t => DestroyOnNetworkUnavaialble(adapter), TaskContinuationOptions.OnlyOnRanToCompletion);
+                                              _uiScheduler).ContinueWith(t => DestroyOnNetworkUnavailable(adapter), TaskContinuationOptions.OnlyOnRanToCompletion);
                 }
             }
         }
 
-        private void DestroyOnNetworkUnavaialble(string adapter)
+        private void DestroyOnNetworkUnavailable(string adapter)
         {
             TraceTopics.Application.Always("Lost our network connection on {}, shutting down station and lines.", adapter);
             DestroyStation();
@@ -1562,12 +1562,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     var strBuilder = new StringBuilder();
                     var isAutoAnswer = false;
 
-                    foreach (SpeProperty t in props)
+                    foreach (SpeProperty property in props)
                     {
-                        strBuilder.Append(t.Name + " : ");
-                        foreach (var t1 in t.Values)
+                        strBuilder.Append(property.Name + " : ");
+                        foreach (var value in property.Values)
                         {
-                            strBuilder.Append(t1 + ",");
+                            strBuilder.Append(value + ",");
                         }
                         strBuilder.Append(Environment.NewLine);
                     }
@@ -1630,13 +1630,13 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         _incomingCallId = origin;
 
                         var callId = String.Empty;
-                        var irProperty = FindProperty("callId", (IEnumerable<SpeProperty>)props);
-                        if (irProperty != null && irProperty.Values.Count > 0)
+                        var callIdProperty = FindProperty("callId", (IEnumerable<SpeProperty>)props);
+                        if (callIdProperty != null && callIdProperty.Values.Count > 0)
                         {
-                            callId = irProperty.Values[0];
+                            callId = callIdProperty.Values[0];
                         }
 
-                        using var lineId1 = TraceContext.LineId.Create(lineId);
+                        using var lineScope = TraceContext.LineId.Create(lineId);
                         TraceTopics.Line.Status("Incoming call on line {}.", lineId);
 
                         var callHandle = SoftphoneEngine.spe_get_call(handle, props, out var outProps, out var errorInfo);
@@ -1767,9 +1767,9 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         {
             using (TraceTopics.Application.Scope())
             {
-                foreach (var current_Line in _lines)
+                foreach (var line in _lines)
                 {
-                    var callIDs = GetActiveCalls(current_Line.Value);
+                    var callIDs = GetActiveCalls(line.Value);
                     foreach (var id in callIDs)
                     {
                         var properties = new Collection<SpeProperty>();
@@ -1779,7 +1779,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         callIdProp.Name = "callId";
                         callIdProp.Values = Array.AsReadOnly(new[] {id});
                         properties.Add(callIdProp);
-                        var callHandle = SoftphoneEngine.spe_get_call(current_Line.Value,
+                        var callHandle = SoftphoneEngine.spe_get_call(line.Value,
                             new ReadOnlyCollection<SpeProperty>(properties), out var outProps, out var errorInfo);
                         if (errorInfo != null)
                         {
@@ -1877,10 +1877,10 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             uint id = 0;
 
             // Determine the call id property from the list of properties
-            var irProperty = FindProperty("callId", (IEnumerable<SpeProperty>)props);
-            if (irProperty != null && irProperty.Values.Count > 0)
+            var callIdProperty = FindProperty("callId", (IEnumerable<SpeProperty>)props);
+            if (callIdProperty != null && callIdProperty.Values.Count > 0)
             {
-                id = uint.Parse(irProperty.Values[0]);
+                id = uint.Parse(callIdProperty.Values[0]);
             }
 
             using (TraceContext.CallId.Create(id))
@@ -1891,12 +1891,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     try
                     {
                         var builder = new StringBuilder();
-                        foreach (SpeProperty evnt in props)
+                        foreach (SpeProperty property in props)
                         {
-                            builder.Append(evnt.Name);
+                            builder.Append(property.Name);
                             builder.Append(": ");
 
-                            foreach (var val in evnt.Values)
+                            foreach (var val in property.Values)
                             {
                                 builder.Append(val).Append(",");
                             }
@@ -2095,16 +2095,16 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         SetDevicesToRegistry();
                     }
 
-                    _provisonClient.Stop();
+                    _provisionClient.Stop();
 
                     _NotifyIcon.DoubleClick -= NotifyIconDoubleClick;
 
                     CallHandler.Instance().CallNotify -= HandleCallNotify;
                     LineHandler.Instance().LineNotify -= HandleLineNotify;
                     LineHandler.Instance().LineError -= HandleLineError;
-                    foreach (var current_Line in _lines)
+                    foreach (var line in _lines)
                     {
-                        SoftphoneEngine.spe_destroy_line(current_Line.Value, new ReadOnlyCollection<SpeProperty>(unusedProps), ref outProps, ref errorInfo);
+                        SoftphoneEngine.spe_destroy_line(line.Value, new ReadOnlyCollection<SpeProperty>(unusedProps), ref outProps, ref errorInfo);
                         if (errorInfo != null)
                         {
                             TraceTopics.Application.Error("An error occurred calling destroy line. \nError = {} [{}]", errorInfo.ErrorCode, errorInfo.ErrorMessage);
@@ -2269,7 +2269,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 }
                 finally
                 {
-                    var defaultAdaptersByFamily = _availableNetworkAdapters.Where(family => family.IpFamily == addressFamily).ToList();
+                    var defaultAdaptersByFamily = _availableNetworkAdapters.Where(adapter => adapter.IpFamily == addressFamily).ToList();
                     if (!mediaAdapterSetInRegistry)
                     {
                         _rtpAdapterInfo = defaultAdaptersByFamily.Count > 0 ? defaultAdaptersByFamily.First() : _availableNetworkAdapters[0];
@@ -2324,7 +2324,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     if (_dataProvider.LastError !=  ProvisionClientErrorCodes.Error_None && _dataProvider.LastError != ProvisionClientErrorCodes.Error_InvalidResponse)
                     {
                         TraceTopics.Application.Warning("Houston we've had a problem");
-                        DisplayProvisionWaringBalloon();
+                        DisplayProvisionWarningBalloon();
                     }
 
                     if (config.ProvisionData.SIPAddress.Contains("ininprov"))
@@ -2489,11 +2489,11 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             toast.Show();
         }
 
-        private void DisplayProvisionWaringBalloon()
+        private void DisplayProvisionWarningBalloon()
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(DisplayProvisionWaringBalloon));
+                BeginInvoke(new MethodInvoker(DisplayProvisionWarningBalloon));
                 return;
             }
             var toast = new Toast
@@ -2521,7 +2521,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 {
                     try
                     {
-                        var provisioningWizards = new ProvisioningWizardForm();
+                        var provisioningWizard = new ProvisioningWizardForm();
                         if (StationId == string.Empty)
                         {
                             var fqdn = new StringBuilder(256);
@@ -2533,25 +2533,25 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                             TraceTopics.Application.Status("Setting our station id to ({}).", fqdn.ToString());
                             StationId = fqdn.ToString();
                         }
-                        provisioningWizards.StartPosition = FormStartPosition.CenterParent;
-                        provisioningWizards.SipSoftPhoneId = StationId ;
-                        provisioningWizards.ProvisionData = Provision;
-                        provisioningWizards.RtpAdapterInfo = _rtpAdapterInfo;
-                        provisioningWizards.SipAdapterInfo = _sipAdapterInfo;
-                        provisioningWizards.Certificates = Certificates;
-                        provisioningWizards.Icon = (Icon)Configuration.Icon;
+                        provisioningWizard.StartPosition = FormStartPosition.CenterParent;
+                        provisioningWizard.SipSoftPhoneId = StationId ;
+                        provisioningWizard.ProvisionData = Provision;
+                        provisioningWizard.RtpAdapterInfo = _rtpAdapterInfo;
+                        provisioningWizard.SipAdapterInfo = _sipAdapterInfo;
+                        provisioningWizard.Certificates = Certificates;
+                        provisioningWizard.Icon = (Icon)Configuration.Icon;
 
-                        if (provisioningWizards.ShowDialog(parentWindow) == DialogResult.OK)
+                        if (provisioningWizard.ShowDialog(parentWindow) == DialogResult.OK)
                         {
-                            Provision = provisioningWizards.ProvisionData;
-                            _configurationUrl = provisioningWizards.ConfigurationUrl;
+                            Provision = provisioningWizard.ProvisionData;
+                            _configurationUrl = provisioningWizard.ConfigurationUrl;
 
-                            TraceTopics.Application.Status("Setting SIP Network Adapter to {}.", provisioningWizards.SipAdapterInfo);
-                            TraceTopics.Application.Status("Setting RTP Network Adapter to {}.", provisioningWizards.RtpAdapterInfo);
-                            _sipAdapterInfo = provisioningWizards.SipAdapterInfo;
-                            _rtpAdapterInfo = provisioningWizards.RtpAdapterInfo;
+                            TraceTopics.Application.Status("Setting SIP Network Adapter to {}.", provisioningWizard.SipAdapterInfo);
+                            TraceTopics.Application.Status("Setting RTP Network Adapter to {}.", provisioningWizard.RtpAdapterInfo);
+                            _sipAdapterInfo = provisioningWizard.SipAdapterInfo;
+                            _rtpAdapterInfo = provisioningWizard.RtpAdapterInfo;
 
-                            _serverUri = provisioningWizards.RequestUri;
+                            _serverUri = provisioningWizard.RequestUri;
 
                             SetNetworkAdaptersToRegistry();
 
@@ -2765,12 +2765,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             {
                 try
                 {
-                    var localMachine = Registry.CurrentUser;
-                    var str = string.Empty;
+                    var currentUser = Registry.CurrentUser;
+                    var stationId = string.Empty;
 
                     var fqdn = ConfigurationFileHelper.GetLocalHostFqdn();
                     // Create a registry key under our product name
-                    using (var stationKey = localMachine.CreateSubKey(@"Software\Interactive Intelligence\PureCloud Softphone"))
+                    using (var stationKey = currentUser.CreateSubKey(@"Software\Interactive Intelligence\PureCloud Softphone"))
                     {
                         if (stationKey != null)
                         {
@@ -2785,7 +2785,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                     using (var stationNameKey = stationKey.OpenSubKey(subKeys[0], true))
                                     {
                                         if (stationNameKey != null)
-                                            str = subKeys[0];
+                                            stationId = subKeys[0];
                                     }
                                 }
                                 else
@@ -2805,7 +2805,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                         {
                                             if (stationNameKey != null)
                                             {
-                                                str = subkeyName;
+                                                stationId = subkeyName;
                                                 break;
                                             }
                                         }
@@ -2818,14 +2818,14 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                             }
                         }
                     
-                        if (str == string.Empty)
+                        if (stationId == string.Empty)
                         {
                             TraceTopics.Application.Status(
                                 "Setting our station identifier to our fully-qualified domain name ({}).", fqdn);
 
-                            str = fqdn;
+                            stationId = fqdn;
                         }
-                        StationId = str;
+                        StationId = stationId;
                         TraceTopics.Application.Verbose("Retrieving station id as {}", StationId);
                     }
                 }
@@ -2859,14 +2859,14 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         return internetAddress;
                     }
 
-                    var iphe = Dns.GetHostEntry(internetAddress);
+                    var hostEntry = Dns.GetHostEntry(internetAddress);
 
-                    foreach (var ip in iphe.AddressList)
+                    foreach (var ip in hostEntry.AddressList)
                     {
-                        var s = Network.IpAddressToFqdn(ip, ref match);
+                        var fqdn = Network.IpAddressToFqdn(ip, ref match);
                         if (match)
                         {
-                            sRet = s;
+                            sRet = fqdn;
                             break;
                         }
                     }
@@ -2901,11 +2901,11 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 
         private bool PromptForRestart()
         {
-            var title = Resources.ChangedLanguage;
+            var text = Resources.ChangedLanguage;
             var caption = Resources.AppName;
 
             _messageBoxHook = Win32.SetWindowsHookEx(Win32.WH_CBT, _messageBoxHookProc = OnPromptExitMessageBox, IntPtr.Zero, Win32.GetCurrentThreadId());
-            var result = LocalizedMessageBox.Show(this, title, caption, MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
+            var result = LocalizedMessageBox.Show(this, text, caption, MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
 
             if (result == DialogResult.Cancel)
                 return false;
@@ -2974,7 +2974,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     configurationForm.Icon = (Icon)Options.Icon;
                     configurationForm.Text = Resources.MenuItemOptions;
 
-                    var audioAdapter = _sipAdapterInfo;
+                    var previousSipAdapter = _sipAdapterInfo;
                     networkAdapterConfigurationView.SipAdapterInfo = _sipAdapterInfo;
 
                     networkAdapterConfigurationView.DesiredSipIpFamily = (Provision.Proxies != null) ? (NetworkAddressFamily)Enum.Parse(typeof(NetworkAddressFamily), Provision.Proxies[0].AddressFamily) : NetworkAddressFamily.AnyV4;
@@ -3030,7 +3030,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         TraceTopics.Application.Error("Error reported by Configure Station. Error = ({}) - {}", error.ErrorCode, error.ErrorMessage);
                     }
 
-                    if (!String.Equals(audioAdapter.IPAddress, _sipAdapterInfo.IPAddress, StringComparison.OrdinalIgnoreCase))
+                    if (!String.Equals(previousSipAdapter.IPAddress, _sipAdapterInfo.IPAddress, StringComparison.OrdinalIgnoreCase))
                     {
                         var networkAdapters = new Collection<SpeProperty>();
                         var networkAdapterName = new SpeProperty {Name = "networkInterface", Values = Array.AsReadOnly(new[] {_sipAdapterInfo.Name})};
@@ -3093,8 +3093,8 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 if (networkAdapter.OperationalStatus != OperationalStatus.Up)
                     continue;
 
-                var adapter = networkAdapter.Name;
-                if (!string.Equals(adapter, adapterInfo.Name, StringComparison.OrdinalIgnoreCase))
+                var adapterName = networkAdapter.Name;
+                if (!string.Equals(adapterName, adapterInfo.Name, StringComparison.OrdinalIgnoreCase))
                     continue;
 
                 foreach (var uniCastIpAddressInformation in networkAdapter.GetIPProperties().UnicastAddresses)
@@ -3105,7 +3105,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 
                     var networkAdapterInfo = new NetworkAdapterInfo
                     {
-                        Name = adapter,
+                        Name = adapterName,
                         IPAddress = uniCastIpAddressInformation.Address.ToString(),
                         Description = networkAdapter.Description,
                         Identifier = networkAdapter.Id,
@@ -3335,7 +3335,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         {
             try
             {
-                var provisioningWizards = new ProvisioningWizardForm
+                var provisioningWizard = new ProvisioningWizardForm
                 {
                     SipSoftPhoneId = StationId,
                     StartPosition = FormStartPosition.CenterScreen,
@@ -3346,19 +3346,19 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     Icon = (Icon)Configuration.Icon
                 };
 
-                if (provisioningWizards.ShowDialog(this) != DialogResult.OK)
+                if (provisioningWizard.ShowDialog(this) != DialogResult.OK)
                 {
                     return;
                 }
-                Provision = provisioningWizards.ProvisionData;
-                _configurationUrl = provisioningWizards.ConfigurationUrl;
+                Provision = provisioningWizard.ProvisionData;
+                _configurationUrl = provisioningWizard.ConfigurationUrl;
 
                 TraceTopics.Application.Status("Setting SIP Network adapter to {}.", _sipAdapterInfo);
                 TraceTopics.Application.Status("Setting RTP Network adapter to {}.", _rtpAdapterInfo);
 
-                _sipAdapterInfo = provisioningWizards.SipAdapterInfo;
-                _rtpAdapterInfo = provisioningWizards.RtpAdapterInfo;
-                _serverUri = provisioningWizards.RequestUri;
+                _sipAdapterInfo = provisioningWizard.SipAdapterInfo;
+                _rtpAdapterInfo = provisioningWizard.RtpAdapterInfo;
+                _serverUri = provisioningWizard.RequestUri;
                 SetNetworkAdaptersToRegistry();
 
                 if (UpdateIfRequired())
@@ -3547,11 +3547,11 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 
                         var callIdList = string.Empty;
 
-                        foreach (SpeProperty t in props)
+                        foreach (SpeProperty property in props)
                         {
-                            if (string.Equals(t.Name, "callIdList", StringComparison.OrdinalIgnoreCase) && t.Values.Count > 0)
+                            if (string.Equals(property.Name, "callIdList", StringComparison.OrdinalIgnoreCase) && property.Values.Count > 0)
                             {
-                                callIdList = t.Values[0];
+                                callIdList = property.Values[0];
                                 break;
                             }
                         }
@@ -3577,12 +3577,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 SoftphoneEngine.spe_get_active_calls(line, null, out var outProps, out var errorInfo);
                 if (errorInfo == null)
                 {
-                    foreach (SpeProperty t in outProps)
+                    foreach (SpeProperty property in outProps)
                     {
-                        if (!string.Equals(t.Name, "callIdList", StringComparison.OrdinalIgnoreCase)||t.Values.Count<=0) continue;
-                        foreach (var t1 in t.Values)
+                        if (!string.Equals(property.Name, "callIdList", StringComparison.OrdinalIgnoreCase)||property.Values.Count<=0) continue;
+                        foreach (var callId in property.Values)
                         {
-                            callIDs.Add(t1);
+                            callIDs.Add(callId);
                         }
                         break;
                     }
@@ -3724,7 +3724,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             {
                 if (InvokeRequired)
                 {
-                    SpeLibraryErrorAction action = (x, y) => HandleSpeLibraryError(y);
+                    SpeLibraryErrorAction action = (data, error) => HandleSpeLibraryError(error);
                     BeginInvoke(action, userData, errorInfo);
                 }
                 else
