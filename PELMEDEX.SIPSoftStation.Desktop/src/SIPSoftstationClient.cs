@@ -205,7 +205,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         {
             var exWindowStyle = Win32.GetWindowLong(Handle.ToInt32(), Win32.GWL_EXSTYLE);
             exWindowStyle |= Win32.WS_EX_TOOLWINDOW;
-            Win32.SetWindowLong(this.Handle, -20, exWindowStyle);
+            Win32.SetWindowLong(this.Handle, Win32.GWL_EXSTYLE, exWindowStyle);
         }
 
         private void TraceLoadedModules()
@@ -321,7 +321,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 ShowInTaskbar = false;
                 Visible = false;
                 // Use an icon from the SoftPhone client resource library for this application.
-                this.Icon = (Icon)SoftPhoneApp.Icon;
+                this.Icon = SoftPhoneApp.Icon;
 
                 _sipStationImpl = new SIPSoftStationImpl(this);
 
@@ -334,19 +334,19 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 Provision = new PELMEDEX.SIPSoftStation.Provision.Provision();
 
 				// using an icon from the client resources library, so we can theme it appropriately!
-				_HelpToolStripMenuItem.Image = (Image)PELMEDEX.Client.Resources.Generic.Help.Image16;
-				makeCallToolStripMenuItem.Image = (Image)PELMEDEX.Client.Resources.SoftPhone.MakeCall.Image16;
-				_ProvisionToolStripMenuItem.Image = (Image)PELMEDEX.Client.Resources.SoftPhone.Configuration.Image16;
-				configureToolStripMenuItem.Image = (Image)PELMEDEX.Client.Resources.SoftPhone.Options.Image16;
+				_HelpToolStripMenuItem.Image = PELMEDEX.Client.Resources.Generic.Help.Image16;
+				makeCallToolStripMenuItem.Image = PELMEDEX.Client.Resources.SoftPhone.MakeCall.Image16;
+				_ProvisionToolStripMenuItem.Image = PELMEDEX.Client.Resources.SoftPhone.Configuration.Image16;
+				configureToolStripMenuItem.Image = PELMEDEX.Client.Resources.SoftPhone.Options.Image16;
 
                 this._NotifyIcon.Text = Resources.Disconnected;
-				this._NotifyIcon.Icon = (Icon)SoftPhoneDisconnected.Icon;
+				this._NotifyIcon.Icon = SoftPhoneDisconnected.Icon;
                 _lineCallbacks = new SpeCallbacks();
                 _callCallbacks = new SpeCallbacks();
                 Certificates = Certificates.Instance();
 
                 // Instantiate an instance of this to help in auto-answer calls, but we never access it!
-                var cf = CallForm.Instance;
+                _ = CallForm.Instance;
 
                 // Setup events
                 _NotifyIcon.DoubleClick += NotifyIconDoubleClick;
@@ -689,7 +689,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             var informationTipText = string.Format(Resources.NetworkAdapterUnavailable, adapter);
             _NotifyIcon.ShowBalloonTip(10000, informationTipTitle, informationTipText, ToolTipIcon.Error);
             _NotifyIcon.Text = Resources.Disconnected;
-			this._NotifyIcon.Icon = (Icon)SoftPhoneDisconnected.Icon;
+			this._NotifyIcon.Icon = SoftPhoneDisconnected.Icon;
         }
 
         private void SipSoftstationClientNetworkAdapterConnected(object sender, NetworkAdapterConnectedEventArgs args)
@@ -1492,7 +1492,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 return;
             }
 			_NotifyIcon.Text = notifyIconText.Length >= 64 ? notifyIconText.ToString().Substring(0, 63) : notifyIconText.ToString();
-			_NotifyIcon.Icon = (Icon)SoftPhoneConnected.Icon;
+			_NotifyIcon.Icon = SoftPhoneConnected.Icon;
         }
 
         private void AddToRunningObjectTable()
@@ -1612,17 +1612,15 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         var fromUrl = FindProperty("fromUrl", (IEnumerable<SpeProperty>)props);
                         if (fromUrl != null && fromUrl.Values.Count > 0)
                         {
-                            var tmp = fromUrl.Values[0];
-                            origin = UrlToDialString(tmp);
+                            origin = UrlToDialString(fromUrl.Values[0]);
                         }
 
-                        fromUrl = FindProperty("toUrl", (IEnumerable<SpeProperty>)props);
+                        var toUrl = FindProperty("toUrl", (IEnumerable<SpeProperty>)props);
                         var destination = string.Empty;
 
-                        if (fromUrl != null)
+                        if (toUrl != null)
                         {
-                            var tmp = fromUrl.Values[0];
-                            destination = UrlToDialString(tmp);
+                            destination = UrlToDialString(toUrl.Values[0]);
                         }
 
                         TraceTopics.Line.Status("Incoming call from {} to {}.", origin, destination);
@@ -1966,9 +1964,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                 var origin = UrlToDialString(prop.Values[0]);
                                 TraceTopics.Application.Verbose("Incoming call from {}", origin);
                                 _incomingCallId = origin;
-                                var builder1 = new StringBuilder();
-                                builder1.AppendFormat("RemoteNumber={0}|CallState=3", origin);
-                                _sipStationImpl.DoCallStateChange(builder1.ToString());
+                                _sipStationImpl.DoCallStateChange(string.Format("RemoteNumber={0}|CallState=3", origin));
                                 break;
                             }
                         }
@@ -2435,7 +2431,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 else
                 {
                     _NotifyIcon.Text = Resources.Disconnected;
-					this._NotifyIcon.Icon = (Icon)SoftPhoneDisconnected.Icon;
+					this._NotifyIcon.Icon = SoftPhoneDisconnected.Icon;
                     TraceTopics.Application.Status("Station is not provisioned, display a balloon tip to the user.");
                     DisplayLoadConfigurationError();
                 }
@@ -2539,7 +2535,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         provisioningWizard.RtpAdapterInfo = _rtpAdapterInfo;
                         provisioningWizard.SipAdapterInfo = _sipAdapterInfo;
                         provisioningWizard.Certificates = Certificates;
-                        provisioningWizard.Icon = (Icon)Configuration.Icon;
+                        provisioningWizard.Icon = Configuration.Icon;
 
                         if (provisioningWizard.ShowDialog(parentWindow) == DialogResult.OK)
                         {
@@ -2750,9 +2746,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// <returns></returns>
         private bool ComputerNameMatch(string strName)
         {
-            bool bRetVal = String.Equals(strName, ConfigurationFileHelper.GetLocalHostFqdn(), StringComparison.OrdinalIgnoreCase);
-
-            return bRetVal;
+            return String.Equals(strName, ConfigurationFileHelper.GetLocalHostFqdn(), StringComparison.OrdinalIgnoreCase);
         }
 
 
@@ -2971,7 +2965,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     configurationForm.Register(generalConfiguration);
                     configurationForm.AddPage(generalConfiguration);
 
-                    configurationForm.Icon = (Icon)Options.Icon;
+                    configurationForm.Icon = Options.Icon;
                     configurationForm.Text = Resources.MenuItemOptions;
 
                     var previousSipAdapter = _sipAdapterInfo;
@@ -3228,8 +3222,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 var button = Win32.GetDlgItem(hwnd, 1);
                 if (button != IntPtr.Zero)
                 {
-                    var x = Resources.MenuItemExit;
-                    Win32.SetWindowText(button, x);
+                    Win32.SetWindowText(button, Resources.MenuItemExit);
                 }
                 Win32.SendMessage(hwnd, Win32.DM_SETDEFID, new IntPtr(2), IntPtr.Zero);
                 Win32.UnhookWindowsHookEx(_messageBoxHook);
@@ -3250,14 +3243,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 var button1 = Win32.GetDlgItem(hwnd, 1);
                 if (button1 != IntPtr.Zero)
                 {
-                    string x = Resources.MenuItemRestart;
-                    Win32.SetWindowText(button1, x);
+                    Win32.SetWindowText(button1, Resources.MenuItemRestart);
                 }
                 var button2 = Win32.GetDlgItem(hwnd, 2);
                 if (button2 != IntPtr.Zero)
                 {
-                    string x = Resources.MenuItemExit;
-                    Win32.SetWindowText(button2, x);
+                    Win32.SetWindowText(button2, Resources.MenuItemExit);
                 }
                 Win32.SendMessage(hwnd, Win32.DM_SETDEFID, new IntPtr(1), IntPtr.Zero);
                 Win32.UnhookWindowsHookEx(_messageBoxHook);
@@ -3272,7 +3263,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            if (true == CallInProgress())
+            if (CallInProgress())
             {
                 string statement = Resources.PromptBeforeExit;
                 string caption = Resources.AppName;
@@ -3343,7 +3334,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     SipAdapterInfo = _sipAdapterInfo,
                     RtpAdapterInfo = _rtpAdapterInfo,
                     Certificates = Certificates,
-                    Icon = (Icon)Configuration.Icon
+                    Icon = Configuration.Icon
                 };
 
                 if (provisioningWizard.ShowDialog(this) != DialogResult.OK)
@@ -3427,12 +3418,10 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 
                         properties.Clear();
 
-                        var tsProp = new SpeProperty();
-                        var num = new StringBuilder();
-                        num.Append(strTarget);
-                        tsProp.Name = "address";
-                        tsProp.Values = Array.AsReadOnly(new[] { num.ToString() });
-                        properties.Add(tsProp);
+                        var addressProp = new SpeProperty();
+                        addressProp.Name = "address";
+                        addressProp.Values = Array.AsReadOnly(new[] { strTarget });
+                        properties.Add(addressProp);
 
                         SoftphoneEngine.spe_control_call(callHandle, "invite",
                             new ReadOnlyCollection<SpeProperty>(properties), out outProps, out errorInfo);
@@ -3672,11 +3661,10 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         public static string UrlToDialString(string strUrl)
         {
 
-            var szTempBuf = strUrl;
-            int first = szTempBuf.IndexOf(':');
+            int first = strUrl.IndexOf(':');
             if (first != -1)
             {
-                string subBuf = szTempBuf.Substring(++first);
+                string subBuf = strUrl.Substring(++first);
                 first = subBuf.IndexOf('@');
                 if (first != -1)
                 {
@@ -3685,7 +3673,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 return subBuf;
             }
 
-            return szTempBuf;
+            return strUrl;
         }
 
         private void HandleSpeLibraryError(SpeErrorInfo errorInfo)
@@ -3790,8 +3778,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     if (!CallInProgress())
                     {
                         m_ReconfigureTimer.Stop();
-                        var provisionedConfig = _dataProvider.GetConfig(_configurationUrl).ProvisionData;
-                        Provision = provisionedConfig;
+                        Provision = _dataProvider.GetConfig(_configurationUrl).ProvisionData;
                         if (UpdateIfRequired())
                         {
                             return;
