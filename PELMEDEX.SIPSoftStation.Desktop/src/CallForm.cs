@@ -105,10 +105,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             // 01:00:00. A call lasting 3725 seconds shows 01:02:05.
             TimeSpan timeDiff = DateTime.Now.Subtract(_callStarted);
             
-            var timeBuilder = new System.Text.StringBuilder();
-            timeBuilder.Append($"{timeDiff.Hours:D2}").Append(":").Append($"{timeDiff.Minutes:D2}").Append(":").Append($"{timeDiff.Seconds:D2}");
-
-            _telephonyDisplay.Duration = timeBuilder.ToString();
+            _telephonyDisplay.Duration = $"{timeDiff.Hours:D2}:{timeDiff.Minutes:D2}:{timeDiff.Seconds:D2}";
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
@@ -153,10 +150,9 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             //control call to invite
             properties.Clear();
             var addressProp = new SpeProperty();
-            System.Text.StringBuilder address = new System.Text.StringBuilder();
-            address.Append(DialText);
+            var address = DialText;
             addressProp.Name = "address";
-            addressProp.Values = new[] { address.ToString() }.ToList().AsReadOnly();
+            addressProp.Values = new[] { address }.ToList().AsReadOnly();
             properties.Add(addressProp);
 
             // If the invite fails, the call handle stays set but the UI remains in dialing state.
@@ -176,7 +172,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             _ButtonClear.Enabled = false;
 
             _telephonyDisplay.ConnectedState = ConnectedState.Connected;
-            _telephonyDisplay.Destination = address.ToString();
+            _telephonyDisplay.Destination = address;
 
             _callStarted = DateTime.Now;
             _timer.Start();
@@ -218,16 +214,14 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             {
                 try
                 {
-                    if (!(obj is string strVal))
+                    if (!(obj is string digit))
                     {
                         return;
                     }
 
-                    var strDigit = strVal;
-
                     // Digits are always appended to DialText, even during a call, where they are
                     // also sent as DTMF tones.
-                    DialText += strDigit;
+                    DialText += digit;
 
                     // A non-zero call handle means a call is active, so the key is sent as a tone
                     // instead of extending the number to dial.
@@ -236,12 +230,10 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         //if calling and sending DTMF
                         Collection<SpeProperty> properties = new Collection<SpeProperty>();
                         SpeProperty digitsProp = new SpeProperty();
-                        System.Text.StringBuilder digits = new System.Text.StringBuilder();
-                        digits.Append(strDigit);
                         digitsProp.Name = "digits";
-                        digitsProp.Values = new[] { digits.ToString() }.ToList().AsReadOnly();
+                        digitsProp.Values = new[] { digit }.ToList().AsReadOnly();
                         properties.Add(digitsProp);
-                        TraceTopics.Application.Status("Sending DTMF: {}", digits);
+                        TraceTopics.Application.Status("Sending DTMF: {}", digit);
                         SoftphoneEngine.spe_control_call(_callHandle, "dtmf", new ReadOnlyCollection<SpeProperty>(properties), out var responseProperties, out var errInfo);
                         if (errInfo != null)
                         {
@@ -302,7 +294,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 
         protected override void OnKeyDown(System.Windows.Forms.KeyEventArgs e)
         {
-            var isNoEnabled = false;
+            var handled = false;
 
             // Enter, Escape, Delete and Backspace are handled by the form. All other keys go to
             // the dial pad so typed digits behave like pad presses. KeyPreview makes the form see
@@ -310,7 +302,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             switch (e.KeyCode)
             {
                 case System.Windows.Forms.Keys.Enter:
-                    isNoEnabled = true;
+                    handled = true;
                     // Enter dials only when the Dial button would, so an empty number or a running
                     // call is not redialled from the keyboard.
                     if (_ButtonDial.Enabled)
@@ -324,20 +316,20 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     // Escape and Delete clear only DialText; the display and button states stay
                     // unchanged.
                     DialText = string.Empty;
-                    isNoEnabled = true;
+                    handled = true;
                     break;        
                 case System.Windows.Forms.Keys.Back:
                     ClearLastDigit();
-                    isNoEnabled = true;            
+                    handled = true;            
                     break;
             }
 
-            if (isNoEnabled == false)
+            if (!handled)
             {
                 _dialPad.HandleKeyDown(e.KeyCode, e.Shift);
             }
 
-            e.Handled = isNoEnabled;
+            e.Handled = handled;
 
             base.OnKeyDown(e);
         }
@@ -637,27 +629,24 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                             {
                                 if (property.Values.Count > 0)
                                 {
-                                    var strIsconnected = property.Values[0];
                                     // If the value does not parse, TryParse sets the flag to
                                     // false, so an unreadable "connected" value is treated as not
                                     // connected.
-                                    Boolean.TryParse(strIsconnected, out call_connected);
+                                    Boolean.TryParse(property.Values[0], out call_connected);
                                 }
                             }
                             else if (String.Equals(property.Name, "hold", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 if (property.Values.Count > 0)
                                 {
-                                    var strHold = property.Values[0];
-                                    Boolean.TryParse(strHold, out call_on_hold);
+                                    Boolean.TryParse(property.Values[0], out call_on_hold);
                                 }
                             }
                             else if (String.Equals(property.Name, "mute", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 if (property.Values.Count > 0)
                                 {
-                                    var strMute = property.Values[0];
-                                    Boolean.TryParse(strMute, out call_muted);
+                                    Boolean.TryParse(property.Values[0], out call_muted);
                                 }
                             }
                         }
@@ -685,10 +674,10 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     _ButtonDial.Enabled    = false;
                     // A connected call can be held and muted but not picked up. An unconnected
                     // call can only be picked up or disconnected.
-                    _ButtonHold.Enabled    = call_connected ? true : false;
+                    _ButtonHold.Enabled    = call_connected;
                     _ButtonHold.Checked    = call_on_hold;
-                    _ButtonPickup.Enabled  = call_connected ? false : true;
-                    _ButtonMute.Enabled    = call_connected ? true : false;
+                    _ButtonPickup.Enabled  = !call_connected;
+                    _ButtonMute.Enabled    = call_connected;
                     _ButtonMute.Checked    = call_muted;
                     _ButtonDisconnect.Enabled = true;
                     _suspendMuteHoldEvents    = false;
@@ -738,8 +727,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                 {
                                     if (property.Values.Count > 0)
                                     {
-                                        var strIsconnected = property.Values[0];
-                                        Boolean.TryParse(strIsconnected, out call_connected);
+                                        Boolean.TryParse(property.Values[0], out call_connected);
                                     }
                                 }
                                 else if (String.Equals(property.Name, "hold",
@@ -747,11 +735,10 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                 {
                                     if (property.Values.Count > 0)
                                     {
-                                        var strHold = property.Values[0];
                                         // The parsed hold and mute values here are local and never
                                         // applied, so an incoming call always shows hold and mute
                                         // unchecked.
-                                        Boolean.TryParse(strHold, out var call_on_hold);
+                                        Boolean.TryParse(property.Values[0], out var call_on_hold);
                                     }
                                 }
                                 else if (String.Equals(property.Name, "mute",
@@ -759,8 +746,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                 {
                                     if (property.Values.Count > 0)
                                     {
-                                        var strMute = property.Values[0];
-                                        Boolean.TryParse(strMute, out var call_muted);
+                                        Boolean.TryParse(property.Values[0], out var call_muted);
                                     }
                                 }
                             }
@@ -775,9 +761,9 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         SuspendLayout();
                         _ButtonClear.Enabled      = false;
                         _ButtonDial.Enabled       = false;
-                        _ButtonHold.Enabled       = call_connected ? true : false;
-                        _ButtonPickup.Enabled     = call_connected ? false : true;
-                        _ButtonMute.Enabled       = call_connected ? true : false;
+                        _ButtonHold.Enabled       = call_connected;
+                        _ButtonPickup.Enabled     = !call_connected;
+                        _ButtonMute.Enabled       = call_connected;
                         _ButtonDisconnect.Enabled = true;
                         ResumeLayout(true);
                         Visible = true;
@@ -791,7 +777,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                                             hwnd    = Handle,
                                             cbSize  = (uint) System.Runtime.InteropServices.Marshal.SizeOf(typeof(FLASHWINFO)),
                                             dwTimeout = 500,
-                                            dwFlags = 0x00000002 | 0x00000001,
+                                            dwFlags = Win32.FLASHW_ALL,
                                             uCount  = 10,
                                         };
 
