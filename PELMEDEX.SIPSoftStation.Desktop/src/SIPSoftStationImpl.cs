@@ -137,24 +137,24 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             add
             {
                 QuitEventDelegate handler = OnQuitEvent;
-                QuitEventDelegate commandCopy;
+                QuitEventDelegate original;
                 do
                 {
-                    commandCopy = handler;
-                    QuitEventDelegate temp = (QuitEventDelegate)Delegate.Combine(commandCopy, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref OnQuitEvent, temp, commandCopy);
-                } while (handler != commandCopy);
+                    original = handler;
+                    QuitEventDelegate combined = (QuitEventDelegate)Delegate.Combine(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref OnQuitEvent, combined, original);
+                } while (handler != original);
             }
             remove
             {
                 QuitEventDelegate handler = OnQuitEvent;
-                QuitEventDelegate commandCopy;
+                QuitEventDelegate original;
                 do
                 {
-                    commandCopy = handler;
-                    QuitEventDelegate tmp = (QuitEventDelegate)Delegate.Remove(commandCopy, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref OnQuitEvent, tmp, commandCopy);
-                } while (handler != commandCopy);
+                    original = handler;
+                    QuitEventDelegate remaining = (QuitEventDelegate)Delegate.Remove(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref OnQuitEvent, remaining, original);
+                } while (handler != original);
             }
 
         }
@@ -164,24 +164,24 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             add
             {
                 StationRegistrationCompleteDelegate handler = OnStationRegistrationCompleteEvent;
-                StationRegistrationCompleteDelegate commandCopy;
+                StationRegistrationCompleteDelegate original;
                 do
                 {
-                    commandCopy = handler;
-                    StationRegistrationCompleteDelegate temp = (StationRegistrationCompleteDelegate)Delegate.Combine(commandCopy, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref OnStationRegistrationCompleteEvent, temp, commandCopy);
-                } while (handler != commandCopy);
+                    original = handler;
+                    StationRegistrationCompleteDelegate combined = (StationRegistrationCompleteDelegate)Delegate.Combine(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref OnStationRegistrationCompleteEvent, combined, original);
+                } while (handler != original);
             }
             remove
             {
                 StationRegistrationCompleteDelegate handler = OnStationRegistrationCompleteEvent;
-                StationRegistrationCompleteDelegate commandCopy;
+                StationRegistrationCompleteDelegate original;
                 do
                 {
-                    commandCopy = handler;
-                    StationRegistrationCompleteDelegate tmp = (StationRegistrationCompleteDelegate)Delegate.Remove(commandCopy, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref OnStationRegistrationCompleteEvent, tmp, commandCopy);
-                } while (handler != commandCopy);
+                    original = handler;
+                    StationRegistrationCompleteDelegate remaining = (StationRegistrationCompleteDelegate)Delegate.Remove(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref OnStationRegistrationCompleteEvent, remaining, original);
+                } while (handler != original);
             }
 
         }
@@ -191,24 +191,24 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             add
             {
                 CallStateChangeDelegate handler = OnCallStateChangeEvent;
-                CallStateChangeDelegate commandCopy;
+                CallStateChangeDelegate original;
                 do
                 {
-                    commandCopy = handler;
-                    CallStateChangeDelegate temp = (CallStateChangeDelegate)Delegate.Combine(commandCopy, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref OnCallStateChangeEvent, temp, commandCopy);
-                } while (handler != commandCopy);
+                    original = handler;
+                    CallStateChangeDelegate combined = (CallStateChangeDelegate)Delegate.Combine(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref OnCallStateChangeEvent, combined, original);
+                } while (handler != original);
             }
             remove
             {
                 CallStateChangeDelegate handler = OnCallStateChangeEvent;
-                CallStateChangeDelegate commandCopy;
+                CallStateChangeDelegate original;
                 do
                 {
-                    commandCopy = handler;
-                    CallStateChangeDelegate tmp = (CallStateChangeDelegate)Delegate.Remove(commandCopy, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref OnCallStateChangeEvent, tmp, commandCopy);
-                } while (handler != commandCopy);
+                    original = handler;
+                    CallStateChangeDelegate remaining = (CallStateChangeDelegate)Delegate.Remove(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref OnCallStateChangeEvent, remaining, original);
+                } while (handler != original);
             }
         }
 
@@ -235,14 +235,14 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// that has exited cannot break call handling; one throwing handler still stops later
         /// handlers in the list.
         /// </summary>
-        public void DoCallStateChange(string callAlerting)
+        public void DoCallStateChange(string callInfo)
         {
             CallStateChangeDelegate handler = OnCallStateChangeEvent;
             if (handler != null)
             {
                 try
                 {
-                    handler(callAlerting);
+                    handler(callInfo);
                 }
                 catch (COMException comEx)
                 {
