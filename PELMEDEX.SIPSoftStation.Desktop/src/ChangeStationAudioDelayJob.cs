@@ -16,7 +16,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// </summary>
         private const int MAX_TIME = 30000;
 
-        private readonly T _queryDeviceTraits;
+        private readonly T _deviceQuery;
         private DateTime _startTime;
         private bool _isStopped;
 
@@ -27,9 +27,9 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         private static uint _TimerId = 1000;
         private uint _timerId = 1;
 
-        public ChangeStationAudioDelayJob(T queryDeviceTraits)
+        public ChangeStationAudioDelayJob(T deviceQuery)
         {
-            _queryDeviceTraits = queryDeviceTraits;
+            _deviceQuery = deviceQuery;
             _isStopped = false;
         }
 
@@ -57,7 +57,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     if (executionTime.TotalMilliseconds < MAX_TIME)
                     {
                         // A true result means T has finished its work, and polling stops.
-                        if (_queryDeviceTraits.OnTimerTick())
+                        if (_deviceQuery.OnTimerTick())
                         {
                             TraceTopics.Application.Verbose("Stopping timer {}", _timerId);
                             Stop();
@@ -89,7 +89,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 // base handling.
                 if (m.WParam.ToInt32() == _timerId)
                 {
-                    m.Result = new IntPtr(0);
+                    m.Result = IntPtr.Zero;
                     OnTimerTick();
                 }
             }

@@ -37,12 +37,12 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         }
 
         public DeviceChangedArgs() { }
-        public DeviceChangedArgs(ReadOnlyCollection<string> DeviceNames, DeviceEventType eventType)
+        public DeviceChangedArgs(ReadOnlyCollection<string> deviceNames, DeviceEventType eventType)
         {
-            _DeviceNames = DeviceNames;
+            _DeviceNames = deviceNames;
             _EventType = eventType;
             this._DeviceEventType = eventType;
-            this.DeviceFriendlyNames = DeviceNames;
+            this.DeviceFriendlyNames = deviceNames;
 
             // These flag fields are set to None on every path and nothing here reads them.
             this._Devices = DeviceAdded.None;

@@ -79,7 +79,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             // ProvisionData must be set before the page loads.
             NetworkAddressFamily audioAddressFamily = (NetworkAddressFamily)Enum.Parse(typeof(NetworkAddressFamily), ProvisionData.AudioFamily);
             // Index of the combo item to select; it stays 0 unless the saved RTP adapter is found.
-            int adapterCount = 0;
+            int selectedIndex = 0;
 
             foreach (var adapter in NetworkInterface.GetAllNetworkInterfaces())
             {
@@ -98,7 +98,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         {
                             TraceTopics.Application.Note("Adding adapter {} {}", name, adapter.Description);
 
-                            var ni = new NetworkAdapterInfo
+                            var adapterInfo = new NetworkAdapterInfo
                             {
                                 Name = name,
                                 IPAddress = networkInformation.Address.ToString(),
@@ -110,11 +110,11 @@ namespace PELMEDEX.SIPSoftStation.Desktop
 
                             // Feeds the running index back in so a match found earlier is kept
                             // when later addresses do not match.
-                            adapterCount = AddAdapter(ni, audioAddressFamily, adapterCount);
+                            selectedIndex = AddAdapter(adapterInfo, audioAddressFamily, selectedIndex);
 
                             // _networkAdapters gets every address, including ones that AddAdapter
                             // did not put in the combo box.
-                            _networkAdapters.Add(ni);
+                            _networkAdapters.Add(adapterInfo);
                         }
                     }
                 }
@@ -127,7 +127,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 _ComboBoxNetworkInterface.Enabled = true;
                 // Setting the index raises SelectedIndexChanged, which overwrites RtpAdapterInfo
                 // with the selected item.
-                _ComboBoxNetworkInterface.SelectedIndex = adapterCount;
+                _ComboBoxNetworkInterface.SelectedIndex = selectedIndex;
             }
 
             base.OnLoad(e);
@@ -136,9 +136,9 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// <summary>
         /// Adds the adapter to the combo box when it matches the saved RTP adapter and family, or
         /// the provisioned audio family, or when the audio family is Unknown. It returns the combo
-        /// index of the saved RTP adapter, or rtpAdapter unchanged when there is no match.
+        /// index of the saved RTP adapter, or rtpAdapterIndex unchanged when there is no match.
         /// </summary>
-        int AddAdapter(NetworkAdapterInfo adapter, NetworkAddressFamily audioAddressFamily, int rtpAdapter)
+        int AddAdapter(NetworkAdapterInfo adapter, NetworkAddressFamily audioAddressFamily, int rtpAdapterIndex)
         {
             if (RtpAdapterInfo != null
                 && string.Equals(RtpAdapterInfo.ToIdString(), adapter.ToIdString(), StringComparison.OrdinalIgnoreCase)
@@ -146,7 +146,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             {
                 // Items.Add returns the new item's index, and that index becomes the one to
                 // preselect.
-                rtpAdapter = _ComboBoxNetworkInterface.Items.Add(adapter);
+                rtpAdapterIndex = _ComboBoxNetworkInterface.Items.Add(adapter);
             }
             else if (audioAddressFamily == NetworkAddressFamily.Unknown && !_ComboBoxNetworkInterface.Items.Contains(adapter))
             {
@@ -157,7 +157,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 _ComboBoxNetworkInterface.Items.Add(adapter);
             }
 
-            return rtpAdapter;
+            return rtpAdapterIndex;
         }
 
         /// <summary>

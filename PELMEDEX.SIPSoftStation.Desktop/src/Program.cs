@@ -76,7 +76,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
         /// </summary>
         private static void ProcessError()
         {
-            LocalizedMessageBoxResult error;
+            LocalizedMessageBoxResult result;
 
             // The prompt is shown while the lock is held, so any other failing thread waits and
             // then returns without showing its own prompt.
@@ -88,7 +88,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                 }
 
                 _UnhandledErrorShown = true;
-                error = LocalizedMessageBox.Create(Resources.AppName, Resources.UnhandledErrorVerbose, 
+                result = LocalizedMessageBox.Create(Resources.AppName, Resources.UnhandledErrorVerbose, 
                     Resources.UnhandledError).AddButton(Resources.MenuItemRestart, LocalizedMessageBoxResult.Yes)
                     .AddButton(Resources.MenuItemExit, LocalizedMessageBoxResult.No).SetImage(System.Windows.MessageBoxImage.Error).ShowDialog();
 
@@ -99,7 +99,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                     _App.Shutdown();
                 }
 
-                if (error == LocalizedMessageBoxResult.Yes)
+                if (result == LocalizedMessageBoxResult.Yes)
                 {
                     Application.Restart();
                 }

@@ -8,7 +8,7 @@ using PELMEDEX.SIPSoftStation.Internal;
 
 namespace PELMEDEX.SIPSoftStation.Desktop
 {
-    internal delegate void DeviceNotifyHandler(Object sender, DeviceQueryEventArgs deviceQuerryEventArgs);
+    internal delegate void DeviceNotifyHandler(Object sender, DeviceQueryEventArgs deviceQueryEventArgs);
 
     /// <summary>
     /// Base class for polling audio device changes on a timer; OnTimerTick returns true once a
@@ -145,8 +145,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
                         TraceTopics.Application.Verbose("Using default communication device. Firing event to refresh the audio devices.");
                         WhichDeviceAdded = DeviceAdded.MicrophoneAdded | DeviceAdded.SpeakersAdded;
                         FireDeviceNotify(SelectedInputDevice, SelectedOutputDevice);
-                        returnValue = true;
-                        return returnValue;
+                        return true;
                     }
 
                     IList<AudioDevice> newInputDevices = FindInputDeviceDifferences(_initialInputDevices);

@@ -90,7 +90,7 @@ namespace PELMEDEX.SIPSoftStation.Desktop
             APPBARDATA barData = new APPBARDATA();
             // cbSize must be set to the structure size before the taskbar query.
             barData.cbSize = (uint)Marshal.SizeOf(typeof(APPBARDATA));
-            Win32.SHAppBarMessage((uint)WinMessageConstants.ABM_GETTASKBARPOS, ref barData);
+            Win32.SHAppBarMessage(WinMessageConstants.ABM_GETTASKBARPOS, ref barData);
 
             Location = DetermineLocation(barData);
 
